@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace LyricSpeaker.Motions.Ripple
+{
+    public class TimeLine : MonoBehaviour
+    {
+        public float Time;
+    }
+}

@@ -1,0 +1,6 @@
+namespace LyricSpeaker.Motions.RaiseLine
+{
+    public class Motion : BaseMotion
+    {
+    }
+}
