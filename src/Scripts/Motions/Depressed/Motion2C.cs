@@ -17,7 +17,7 @@ namespace LyricSpeaker.Motions.Depressed
             base.OnLineStart(line, atlas);
 
             var text = _mesh;
-            _groupInfo = text.BreakToLines(maxLines: 2, lineHeight: text.Size * 1.2f);
+            _groupInfo = text.BreakToLines(numLines: 2, lineHeight: text.Size * 1.2f);
             if (_groupInfo != null)
                 text.Align(_groupInfo, HorizontalAlign.Center);
             text.Align(HorizontalAlign.Center, VerticalAlign.Middle);

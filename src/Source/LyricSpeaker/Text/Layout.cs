@@ -8,7 +8,7 @@ namespace LyricSpeaker.Text
 {
     static public class Layout
     {
-        static public void Align(LyricTextMesh mesh, HorizontalAlign horizontal, VerticalAlign vertical)
+        static public void Align(this LyricTextMesh mesh, HorizontalAlign horizontal, VerticalAlign vertical)
         {
             float dx = 0, dy = 0;
             switch (horizontal)
@@ -48,7 +48,7 @@ namespace LyricSpeaker.Text
             }
         }
 
-        static public void Align(LyricTextMesh mesh, int[][] groupInfo, HorizontalAlign horizontalAlign)
+        static public void Align(this LyricTextMesh mesh, int[][] groupInfo, HorizontalAlign horizontalAlign)
         {
             for (int i = 0; i < groupInfo.Length; ++i)
             {
@@ -88,7 +88,7 @@ namespace LyricSpeaker.Text
             mesh.UpdateBounds();
         }
 
-        static public int[][] BreakToLines(LyricTextMesh mesh, int numLines, float lineHeight = float.NaN)
+        static public int[][] BreakToLines(this LyricTextMesh mesh, int numLines, float lineHeight = float.NaN)
         {
             var lines = new List<List<int>>();
             var currentLine = new List<int>();
@@ -175,7 +175,7 @@ namespace LyricSpeaker.Text
             return groups;
         }
 
-        static public int[][] PackIntoRect(LyricTextMesh mesh, float targetAspectRatio, HorizontalAlign horizontalAlign = HorizontalAlign.Left, float lineHeight = float.NaN)
+        static public int[][] PackIntoRect(this LyricTextMesh mesh, float targetAspectRatio, HorizontalAlign horizontalAlign = HorizontalAlign.Left, float lineHeight = float.NaN)
         {
             if (mesh.ChildCount < 2)
             {
@@ -209,7 +209,7 @@ namespace LyricSpeaker.Text
             return result;
         }
 
-        static public Vector3 JustifyAndResize(LyricTextMesh mesh, int[][] groupInfo, float lineHeight = float.NaN)
+        static public Vector3 JustifyAndResize(this LyricTextMesh mesh, int[][] groupInfo, float lineHeight = float.NaN)
         {
             if (float.IsNaN(lineHeight))
             {

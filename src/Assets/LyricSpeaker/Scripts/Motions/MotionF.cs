@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LyricSpeaker.Config;
 using LyricSpeaker.Core;
 using LyricSpeaker.Motions.Cycle;
 using LyricSpeaker.Text;

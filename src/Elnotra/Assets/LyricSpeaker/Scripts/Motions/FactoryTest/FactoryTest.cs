@@ -4,7 +4,7 @@ using BestHTTP.Caching;
 using LyricSpeaker.Net;
 using LyricSpeaker.Connectors;
 using LyricSpeaker.MotionScript;
-using LyricSpeaker.Core.Config;
+using static LyricSpeaker.Core.Config;
 using LyricSpeaker.Text;
 using LyricSpeaker.Audio;
 using LyricSpeaker.Graphics;

@@ -5,7 +5,6 @@ using UnityEngine;
 using LyricSpeaker.Core;
 using LyricSpeaker.Text;
 using LyricSpeaker.Utils;
-using LyricSpeaker.File;
 using LyricSpeaker.Motions;
 
 namespace LyricSpeaker.Motions.Happy {

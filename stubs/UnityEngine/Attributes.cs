@@ -1,0 +1,51 @@
+// Stand-in for the UnityEngine attributes the program uses (Unity is not part of this build): markers, only RequireComponent acts.
+using System;
+
+namespace UnityEngine {
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute {
+    }
+
+    // AddComponent first adds each named component the GameObject lacks.
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute {
+        public Type m_Type0;
+        public Type m_Type1;
+        public Type m_Type2;
+
+        public RequireComponent(Type requiredComponent) {
+            m_Type0 = requiredComponent;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+            m_Type2 = requiredComponent3;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute {
+        public readonly float min;
+        public readonly float max;
+
+        public RangeAttribute(float min, float max) {
+            this.min = min;
+            this.max = max;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class TooltipAttribute : Attribute {
+        public readonly string tooltip;
+
+        public TooltipAttribute(string tooltip) {
+            this.tooltip = tooltip;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Screen (Unity is not part of this build): a fixed 1920x1080 full-screen display.
+namespace UnityEngine {
+    public static class Screen {
+        public static int width {
+            get { return 1920; }
+        }
+
+        public static int height {
+            get { return 1080; }
+        }
+
+        public static bool fullScreen { get; set; } = true;
+    }
+}
