@@ -16,6 +16,13 @@ namespace UnityEngine {
         MotionVectors = 4
     }
 
+    public enum TransparencySortMode {
+        Default,
+        Perspective,
+        Orthographic,
+        CustomAxis
+    }
+
     public sealed class Camera : Behaviour {
         private bool _aspectSet;
         private float _aspect;
@@ -42,6 +49,8 @@ namespace UnityEngine {
         public RenderTexture targetTexture { get; set; }
 
         public bool useOcclusionCulling { get; set; } = true;
+
+        public TransparencySortMode transparencySortMode { get; set; }
 
         public bool allowHDR { get; set; } = true;
 

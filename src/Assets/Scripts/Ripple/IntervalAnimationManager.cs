@@ -99,7 +99,7 @@ namespace LyricSpeaker.Motions.Ripple
         {
             foreach (var circle in VibrationCircles)
             {
-                circle.FadeOut();
+                circle.FadeOut(0.5f, 0);
             }
         }
 

@@ -109,5 +109,6 @@ namespace LyricSpeaker.Motions.Relax
             Vector3 offset = trans.rotation * scaledSize;
             return trans.position + offset;
         }
+        protected static void Destroy(UnityEngine.Object o) { UnityEngine.Object.Destroy(o); }
     }
 }

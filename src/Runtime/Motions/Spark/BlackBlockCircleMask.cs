@@ -114,7 +114,7 @@ namespace LyricSpeaker.Motions.Spark {
 			});
 		}
 
-		public override void Cleanup(Spark.MotionInfo nextMotionInfo) {
+		public override void Cleanup(MotionInfo nextMotionInfo) {
 			var wait = nextMotionInfo == null ? 0 : nextMotionInfo.Pre;
 			wait = Mathf.Max(0, 0.14999998f - wait);
 			LeanTween.delayedCall(gameObject, wait, () => {

@@ -5,7 +5,7 @@ namespace LyricSpeaker.Motions.Happy
     class HpyMotionWait: HpySubMotion
     {
         private System.Collections.Generic.List<HpyMotionWaitShape> _shapes;
-        public HpyMotionWait(global::Happy parent): base(parent)
+        public HpyMotionWait(Happy parent): base(parent)
         {
             _typp = HpyMotionType.WAIT;
             _shapes = new System.Collections.Generic.List<HpyMotionWaitShape>();
@@ -63,14 +63,14 @@ namespace LyricSpeaker.Motions.Happy
     {
         private HpyShapeBox _shape;
         private GameObject _frontContainer;
-        private global::Happy _hpy;
+        private Happy _hpy;
 
         private float _scale = 1f;
         private float _speed = 1f;
 
         private bool _isShow;
 
-        public HpyMotionWaitShape(int id, global::Happy hpy)
+        public HpyMotionWaitShape(int id, Happy hpy)
         {
             _hpy = hpy;
         }

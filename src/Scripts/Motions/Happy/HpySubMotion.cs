@@ -9,7 +9,7 @@ namespace LyricSpeaker.Motions.Happy
 {
     public class HpySubMotion : IDisposable
     {
-        protected global::Happy _parent;
+        protected Happy _parent;
         protected LyricEventArgs _ev;
         protected HpyMotionType _typp;
         protected GameObject _container;
@@ -25,7 +25,7 @@ namespace LyricSpeaker.Motions.Happy
             get { return _num; }
         }
 
-        public HpySubMotion(global::Happy parent)
+        public HpySubMotion(Happy parent)
         {
             _parent = parent;
         }

@@ -165,7 +165,7 @@ namespace LyricSpeaker.Motions.Sad
 
             var t = mesh.transform;
             t.localScale *= GetAspect(mesh, 0.6f, 0.15f);
-            t.Translate(Screen.width * -0.4f, Screen.height * -0.2f);
+            t.Translate(Screen.width * -0.4f, Screen.height * -0.2f, 0);
 
             var renderer = mesh.GetComponent<MeshRenderer>();
             renderer.material.SetFloat("_Stencil", 1);
@@ -271,7 +271,7 @@ namespace LyricSpeaker.Motions.Sad
             circle.size = 250;
             circle.transform.Translate(
                 Screen.width * 0.3f,
-                Screen.height * -0.15f
+                Screen.height * -0.15f, 0
             );
             circle.AnimateIn(duration);
 
@@ -283,7 +283,7 @@ namespace LyricSpeaker.Motions.Sad
             circle2.size = 250;
             circle2.transform.Translate(
                 Screen.width * -0.3f,
-                Screen.height * 0.15f
+                Screen.height * 0.15f, 0
             );
             circle2.AnimateIn(duration, BackgroundColor);
         }

@@ -25,7 +25,7 @@ namespace LyricSpeaker.Motions.Cycle
 
         public override void Init(LyricElement line, SDFFontSubsetAtlas font, bool isLangJa = true)
         {
-            _text = LyricTextMesh.Create(line, font, fontSize: 300, origin: LyricTextMeshOrigin.Center);
+            _text = LyricTextMesh.Create(line, font, size: 300, origin: LyricTextMeshOrigin.Center);
             _text.gameObject.layer = gameObject.layer;
             _text.Color = Color.white;
             _text.transform.SetParent(transform);

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 
 namespace LyricSpeaker.Motions.Wind
 {
+	using Graphics = UnityEngine.Graphics;
 	public class WindBgCamera : MonoBehaviour
 	{
 		[SerializeField][Range(1f, 10f)]

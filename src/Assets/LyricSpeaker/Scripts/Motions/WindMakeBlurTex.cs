@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 namespace LyricSpeaker.Motions.Wind
 {
+	using Graphics = UnityEngine.Graphics;
 	public class WindMakeBlurTex : MonoBehaviour
 	{
 		protected Wind _parent;

@@ -69,6 +69,8 @@ namespace LyricSpeaker.Motions.Cycle
             _maskMaterial = _mask.GetComponent<Renderer>().material;
             _maskMaterial.SetFloat("_Threshold", 0);
         }
+        public void Init(float width, float height, double sizePadding) { Init(width, height, (float)sizePadding); }
+        public void Init(float width, float height, int leftPadding) { Init(width, height, (float)leftPadding); }
 
         private bool _enableScaling = true;
         private float _forceScale = 1f;

@@ -137,7 +137,7 @@ namespace LyricSpeaker.Motions.Ripple
         LyricTextMesh _text;
         private MaskCircle _maskCircle;
 
-        [SerializeField, Range(0f, 3f)]
+        [SerializeField, UnityEngine.Range(0f, 3f)]
         public float Timeline;
         public float Radius;
         private bool _isFadeOut;

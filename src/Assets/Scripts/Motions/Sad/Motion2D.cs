@@ -5,6 +5,7 @@ using LyricSpeaker.Graphics;
 using LyricSpeaker.Text;
 using LyricSpeaker.Util;
 using UnityEngine;
+using Screen = LyricSpeaker.Graphics.Screen;
 
 namespace LyricSpeaker.Motions.Sad
 {

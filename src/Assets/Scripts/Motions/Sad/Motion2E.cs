@@ -6,6 +6,7 @@ using LyricSpeaker.Graphics;
 using LyricSpeaker.Text;
 using LyricSpeaker.Util;
 using UnityEngine;
+using Screen = LyricSpeaker.Graphics.Screen;
 
 namespace LyricSpeaker.Motions.Sad
 {
@@ -37,7 +38,7 @@ namespace LyricSpeaker.Motions.Sad
 
             foreach (var m in meshes)
             {
-                FadeOut(m, 0, totalExitTime, type: LyricElementType.Line);
+                FadeOut(m, 0, totalExitTime, fadeType: LyricElementType.Line);
             }
 
             yield return new WaitForSeconds(totalExitTime);

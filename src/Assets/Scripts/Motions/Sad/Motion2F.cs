@@ -5,6 +5,7 @@ using LyricSpeaker.Graphics;
 using LyricSpeaker.Text;
 using LyricSpeaker.Util;
 using UnityEngine;
+using Screen = LyricSpeaker.Graphics.Screen;
 
 namespace LyricSpeaker.Motions.Sad
 {
@@ -26,7 +27,7 @@ namespace LyricSpeaker.Motions.Sad
                     .setEase(LeanTweenType.easeInCubic)
                     .setOnUpdate(value =>
                     {
-                        circle.DrawCircle(radius * value, 0, fill: false);
+                        circle.DrawCircle(radius * value, 0, filled: false);
                     });
             }
             var t = gameObject.GetComponentInChildren<LyricTextMesh>();
@@ -99,7 +100,7 @@ namespace LyricSpeaker.Motions.Sad
                 foreach (LyricTextMeshElement e in c)
                 {
                     FadeIn(e, Random.value * 0.2f, durationInEffect,
-                        type: LeanTweenType.easeOutQuad);
+                        easing: LeanTweenType.easeOutQuad);
                 }
             }
 

@@ -120,7 +120,7 @@ namespace LyricSpeaker.Motions.Sad
 
 			// 円
 			{
-				SpeakerUnit unit = Param.SpeakerUnits[0];
+				var unit = Param.SpeakerUnits[0];
 				DashedCircles shape = Shape.Create<DashedCircles>(transform, EffectColor);
 				shape.transform.localPosition = new Vector3(unit.position.x, unit.position.y);
 				shape.size = unit.size * 0.7f;

@@ -10,7 +10,7 @@ namespace LyricSpeaker.Motions.TextSprint
 		public override void Init(LyricData data)
 		{
 			base.Init();
-			Build(data);
+			Build(data, false);
 		}
 	}
 }

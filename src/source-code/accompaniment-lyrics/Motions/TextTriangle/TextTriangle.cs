@@ -333,8 +333,8 @@ namespace LyricSpeaker.Motions.TextTriangle
             if (!_pausing)
             {
                 float time = _lastTimestamp + (Time.time - _originTime) + 5f;
-                _cameraTarget.y = time.Map(_tStart, _tEnd, _yStart, _yEnd) + 130f;
-                _cameraTarget.z = time.Map(_tStart, _tEnd, _zStart, _zEnd) - 2200f;
+                _cameraTarget.y = MathUtils.Map(time, _tStart, _tEnd, _yStart, _yEnd) + 130f;
+                _cameraTarget.z = MathUtils.Map(time, _tStart, _tEnd, _zStart, _zEnd) - 2200f;
                 int currentIndex = Mathf.FloorToInt((600f - _cameraTarget.y) / LINE_HEIGHT);
                 if (currentIndex > _currentLineIndex)
                 {
@@ -366,7 +366,7 @@ namespace LyricSpeaker.Motions.TextTriangle
                 float scale = BASE_SCALE;
                 if (dist > 0f)
                 {
-                    scale *= dist.Map(0f, 4000f, 1f, 0.1f);
+                    scale *= MathUtils.Map(dist, 0f, 4000f, 1f, 0.1f);
                 }
                 line.transform.localScale = Vector3.one * scale;
             }

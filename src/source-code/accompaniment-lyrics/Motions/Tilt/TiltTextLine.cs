@@ -31,8 +31,8 @@ namespace LyricSpeaker.Motions.Tilt
 
             Layout.Align(
                 _text,
-                horizontalAlign: HorizontalAlign.Center,
-                verticalAlign: VerticalAlign.Middle);
+                HorizontalAlign.Center,
+                VerticalAlign.Middle);
             
             
             _text.Color = new Color(0f, 0f, 0f, 0.1f);

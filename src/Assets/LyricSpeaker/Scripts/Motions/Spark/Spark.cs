@@ -13,17 +13,17 @@ using Layout = LyricSpeaker.Text.Layout;
 
 namespace LyricSpeaker.Motions.Spark
 {
+    internal class MotionInfo {
+      public float Pre;
+      public float Post;
+      public int NumLines;
+    }
+
     /// <summary>
     /// スパークフォントを使ったもーションを担当する。
     /// </summary>
     public class Spark : LyricLayer
     {
-        internal class MotionInfo {
-          public float Pre;
-          public float Post;
-          public int NumLines;
-        }
-
         /// <summary>
         /// LyricElementが保持するデータ
         /// </summary>

@@ -215,7 +215,7 @@ namespace LyricSpeaker.Motions.Spark
         /// このモーションを終了する
         /// </summary>
         /// <param name="nextMotionInfo">次のモーション情報</param>
-        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
+        public override void Cleanup(MotionInfo nextMotionInfo)
         {
             float pre = nextMotionInfo == null ? 0f : nextMotionInfo.Pre;
             float delay = Mathf.Max(0.0f, 0.2f - pre);

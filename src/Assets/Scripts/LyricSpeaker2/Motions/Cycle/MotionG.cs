@@ -27,13 +27,13 @@ namespace LyricSpeaker.Motions.Cycle {
         private Circle _circle;
         public override void Init(LyricElement line, SDFFontSubsetAtlas font, bool isLangJa = true) {
 
-            _text = LyricTextMesh.Create(line, font, maxWidth: 300, LyricTextMeshOrigin.Center, kerning: 0);
+            _text = LyricTextMesh.Create(line, font, size: 300, LyricTextMeshOrigin.Center, tracking: 0);
             _text.gameObject.layer = gameObject.layer;
             _text.Color = Color.white;
             _text.transform.SetParent(transform);
             _text.transform.localPosition = new Vector3(0, 0, 0);
 
-            _rotateText = LyricTextMesh.Create(line, font, maxWidth: 300, LyricTextMeshOrigin.Center, kerning: 0);
+            _rotateText = LyricTextMesh.Create(line, font, size: 300, LyricTextMeshOrigin.Center, tracking: 0);
             _rotateText.gameObject.layer = gameObject.layer;
             _rotateText.Color = Color.white;
             _rotateText.transform.SetParent(transform);

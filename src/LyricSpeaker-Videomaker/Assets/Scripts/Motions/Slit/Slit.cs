@@ -11,8 +11,6 @@ using LyricSpeaker.Text;
 using LyricSpeaker.Rendering;
 using LyricSpeaker.Graphics;
 
-using GlyphPlane = LyricSpeaker.Text.SDFTextMesh.GlyphPlane;
-using GlyphTween = LyricSpeaker.Text.SDFTextMesh.GlyphTween;
 
 using FontSettings = LyricSpeaker.Motions.MotionSettings.FontSettings;
 

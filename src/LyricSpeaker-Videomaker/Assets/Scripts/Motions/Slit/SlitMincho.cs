@@ -10,8 +10,6 @@ using LyricSpeaker.Core;
 using LyricSpeaker.Text;
 using LyricSpeaker.Rendering;
 
-using GlyphPlane = LyricSpeaker.Text.SDFTextMesh.GlyphPlane;
-using GlyphTween = LyricSpeaker.Text.SDFTextMesh.GlyphTween;
 
 
 namespace LyricSpeaker.Motions.Slit

@@ -190,7 +190,7 @@ namespace LyricSpeaker.Motions.Cycle
                     _slashMotions[count].Open(p.VisibleWidth * 0.55f, slDelay, SlashOpenAnimationCurve);
                     p.FadeInRandom_CenterStart(slDelay * 0.8f, 0);
                     _slashMotions[count].FadeOut(slDelay * 0.8f, slDelay * 0.9f, SlashFadeOutAnimationCurve);
-                    p.Move(pos + add, ClampedDuration, curve: ParagraphMoveAnimationCurve);
+                    p.Move(pos + add, ClampedDuration, 0, moveCurve: ParagraphMoveAnimationCurve);
                     _slashMotions[count].Move(p.LocalPosition, p.LocalPosition + add, ClampedDuration, ParagraphMoveAnimationCurve);
                     p.FadeOutRandom(UnityEngine.Mathf.Min(ClampedDuration * 0.2f, 2f), ClampedDuration * 0.8f);
                 }
@@ -214,7 +214,7 @@ namespace LyricSpeaker.Motions.Cycle
                         slash.Open(p.VisibleWidth * 0.55f, openDuration, SlashOpenAnimationCurve);
                         p.FadeInRandom_CenterStart(openDuration * 0.8f, 0);
                         slash.FadeOut(openDuration * 0.8f, openDuration * 0.9f, SlashFadeOutAnimationCurve);
-                        p.Move(endPoint + moveDistance, duration, curve: ParagraphMoveAnimationCurve);
+                        p.Move(endPoint + moveDistance, duration, 0, moveCurve: ParagraphMoveAnimationCurve);
                         p.FadeOutRandom(Mathf.Min(duration * 0.2f, 2f), duration * 0.8f);
                     });
                 }

@@ -29,7 +29,7 @@ namespace LyricSpeaker.Motions.Sad {
 		}
 
 		public virtual void Start() {
-			_stencilID = Sad.Parameter.StencilID;
+			_stencilID = Parameter.StencilID;
 
 			var fov = transform.parent.GetComponent<Camera>().fieldOfView;
 			this._cameraZ = (float)Screen.height / Mathf.Tan(fov * Mathf.PI / 360.0f) / 2;
@@ -52,9 +52,9 @@ namespace LyricSpeaker.Motions.Sad {
 			return null;
 		}
 
-		protected LyricTextMesh CreateMesh(LyricElement line, SDFFontSubsetAtlas atlas, float size = 100f, float tracking = 0) {
+		protected LyricTextMesh CreateMesh(LyricElement line, SDFFontSubsetAtlas atlas, float relativeScale = 100f, float spread = 0) {
 			line.Data.Trim();
-			var mesh = LyricTextMesh.Create(line, atlas, size, LyricTextMeshOrigin.TopLeft, tracking);
+			var mesh = LyricTextMesh.Create(line, atlas, relativeScale, LyricTextMeshOrigin.TopLeft, spread);
 			mesh.gameObject.layer = gameObject.layer;
 			mesh.transform.SetParent(transform, false);
 			mesh.Color = ForegroundColor;
@@ -133,12 +133,12 @@ namespace LyricSpeaker.Motions.Sad {
 			return Mathf.Min(Graphics.Screen.width / mesh.VisibleWidth, Graphics.Screen.height / mesh.VisibleHeight);
 		}
 
-		protected static float GetAspect(LyricTextMeshElement mesh, float width, float height) {
+		protected static float GetAspect(LyricTextMeshElement mesh, float desiredRate, float desiredHeight) {
 			if (mesh.VisibleWidth <= 0f) {
 				return 0f;
 			}
-			var width_size = Motion.GetAspectWidth(mesh) * width;
-			var height_size = Motion.GetAspectHeight(mesh) * height;
+			var width_size = Motion.GetAspectWidth(mesh) * desiredRate;
+			var height_size = Motion.GetAspectHeight(mesh) * desiredHeight;
 			return Mathf.Min(width_size, height_size);
 		}
 

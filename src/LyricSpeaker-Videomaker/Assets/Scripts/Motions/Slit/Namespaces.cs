@@ -1,0 +1,2 @@
+// Namespaces that the slit files import but that hold nothing the build uses.
+namespace Spark { }

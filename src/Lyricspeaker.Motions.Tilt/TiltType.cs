@@ -1,0 +1,9 @@
+namespace LyricSpeaker.Motions.Tilt
+{
+    // 行の傾き (BaseMotion.LEFTUP_TILT_ANGLE / RIGHTUP_TILT_ANGLE)
+    public enum TiltType
+    {
+        LEFTUP,
+        RIGHTUP
+    }
+}
