@@ -79,6 +79,11 @@ namespace UnityEngine {
                     Thread.Sleep(TimeSpan.FromSeconds(wait));
                 }
             }
+            QuitAll();
+        }
+
+        // The application ends: OnApplicationQuit, then every object is destroyed.
+        static void QuitAll() {
             foreach (var b in _behaviours.ToArray()) {
                 if (b._awoken && !b._destroyed && b.gameObject.activeInHierarchy) {
                     b.EngineApplicationQuit();
@@ -87,10 +92,10 @@ namespace UnityEngine {
             DestroyAll();
         }
 
-        // For tests: destroys every object at once (OnDisable, OnDestroy), raises Resetting, then resets Time,
-        // Input, Application's quit flag and frame rate, and the Resources cache.
+        // For tests: ends the application at once (OnApplicationQuit, OnDisable, OnDestroy), raises Resetting, then
+        // resets Time, Input, Application's quit flag and frame rate, and the Resources cache.
         public static void Reset() {
-            DestroyAll();
+            QuitAll();
             Raise(Resetting);
             Time.Reset();
             Input.Reset();

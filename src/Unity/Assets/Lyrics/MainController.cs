@@ -390,7 +390,7 @@ namespace LyricSpeaker.Core
             var args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
             {
-                int.TryParse(args[1], out receivePort);
+                if (!int.TryParse(args[1], out receivePort)) { receivePort = Config.Proxy.OSCReceivePort; }
             }
             component.Init(receivePort, Config.Proxy.OSCSendPort, Config.Proxy.OSCSendHost);
             component.OnStart += (motionType, dataPath, duration, limited) =>
@@ -578,7 +578,7 @@ namespace LyricSpeaker.Core
                 }
             }
 
-            UIManager.Instance.SetTime(timeMsecs, _currentTrackData.Duration);
+            UIManager.Instance.SetTime(timeMsecs, _currentTrackData?.Duration ?? 0f);
 
             timeMsecs += _timestampOffset;
             LyricLayer lyricLayer = _currentLayer as LyricLayer;

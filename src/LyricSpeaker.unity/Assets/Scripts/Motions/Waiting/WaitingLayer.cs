@@ -49,7 +49,11 @@ namespace LyricSpeaker.Motions.Waiting {
     }
 
     public void SetStyle(DrawingStyle nextStyle, float delay = 0f, float duration = 1f) {
-
+      // Hidden: OnComplete deactivates the layer once the icosahedron has gone.
+      if (nextStyle != DrawingStyle.Hidden) {
+        gameObject.SetActive(true);
+      }
+      _icosa.SetStyle(nextStyle, delay, duration);
     }
   }
 }
