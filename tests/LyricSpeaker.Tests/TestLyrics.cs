@@ -51,10 +51,10 @@ namespace LyricSpeaker.Tests {
             };
         }
 
-        public static byte[] Pack(int type, IEnumerable<object> lines, Dictionary<string, object> structure = null, string motion = "sad") {
+        public static byte[] Pack(int type, IEnumerable<object> lines, Dictionary<string, object> structure = null, string motion = "sad", string lang = "en") {
             var result = new Dictionary<string, object> {
                 { "artist", "Artist" }, { "title", "Title" }, { "album", "Album" }, { "duration", 60000 },
-                { "lyrics", new Dictionary<string, object> { { "type", type }, { "lang", "en" }, { "lines", lines.ToList() } } },
+                { "lyrics", new Dictionary<string, object> { { "type", type }, { "lang", lang }, { "lines", lines.ToList() } } },
                 { "structure", structure },
                 { "motion_script", new object[] { new Dictionary<string, object> { { "type", motion }, { "version", "1" }, { "url", "https://example.invalid/" + motion + ".zip" } } } },
             };
