@@ -56,7 +56,7 @@ namespace LyricSpeaker.Tests {
 
         // Writes the lyric file as rekordbox does and starts it.
         public void Start(string motionType, byte[] lyric, int durationMs, bool limited = false) {
-            var path = Path.Combine(Path.GetTempPath(), "lyric-speaker-test.lyric");
+            var path = Path.Combine(Path.GetTempPath(), "lyric-speaker-test-" + Environment.ProcessId + ".lyric");
             File.WriteAllBytes(path, new Blowfish(LyricFile.KEY).Encrypt(lyric));
             Send("/rb/start", motionType, path, durationMs, limited ? 1 : 0);
         }

@@ -48,5 +48,21 @@ namespace LyricSpeaker.Tests {
             RunUntil(1.15f);
             Assert.Equal(new[] { "c:y", "C:e", "c:e", "w:Bye", "l:Bye", "L:Hi you", "W:Hi", "C:H", "c:H", "C:i" }, fired);
         }
+
+        [Fact]
+        public void BeatsWithoutSegmentsStillFire() {
+            EngineLoop.Reset();
+            var data = TestLyrics.Parse(TestLyrics.Pack(3, new object[] { TestLyrics.Line3("Hi", 500) },
+                TestLyrics.Structure(new[] { 0.25, 0.75 }, 4)));
+            Assert.Null(data.Segments);
+            var seq = new Sequencer(data);
+            var beats = 0;
+            seq.Beat += (s, e) => beats++;
+            while (seq.CurrentTime < 1f) {
+                EngineLoop.Step(0.02f);
+                seq.Update();
+            }
+            Assert.Equal(2, beats);
+        }
     }
 }

@@ -48,13 +48,16 @@ namespace LyricSpeaker.Tests {
             }
         }
 
-        // Plays the song up to the time, sending rekordbox's clock each frame. Fonts load on a thread: frames of no
-        // time pass until they are in, so that the song does not run ahead of them.
+        // Plays the song up to the time, sending rekordbox's clock each frame and its heartbeat each second. Fonts
+        // load on a thread: frames of no time pass until they are in, so that the song does not run ahead of them.
         public void PlayUntil(float seconds) {
             while (SongTime < seconds) {
                 for (int i = 0; i < 2000 && RunningProgram.Live<SDFFontLoader>().Any(); i++) {
                     Thread.Sleep(1);
                     EngineLoop.Step(0);
+                }
+                if ((int)(SongTime + RunningProgram.FRAME) > (int)SongTime) {
+                    Program.Send("/rb/heartbeat");
                 }
                 SongTime += RunningProgram.FRAME;
                 Program.Send("/rb/current-time", (int)(SongTime * 1000));

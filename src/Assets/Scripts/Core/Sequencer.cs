@@ -200,7 +200,7 @@ namespace LyricSpeaker.Core {
                     beatEvents.Add(new LyricEventArgs{ Type = LyricEventType.Beat, Time = beat.Time, Beat = beat });
                 }
 
-                for (int i = 0; i != data.Segments.Length; i++) {
+                for (int i = 0; data.Segments != null && i != data.Segments.Length; i++) {
                     var segment = data.Segments[i];
                     if (segment.IsChorus) {
                         beatEvents.Add(new LyricEventArgs{ Type = LyricEventType.SegmentStart, Time = segment.Start, Segment = segment });
