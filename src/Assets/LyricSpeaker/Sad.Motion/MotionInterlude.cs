@@ -81,9 +81,9 @@ namespace LyricSpeaker.Motions.Sad
 
         public override void OnDestroy()
         {
-            shapes.Clear();
+            shapes?.Clear();
             shapes = null;
-            cuts.Clear();
+            cuts?.Clear();
             cuts = null;
         }
 

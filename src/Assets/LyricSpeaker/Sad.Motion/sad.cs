@@ -65,6 +65,7 @@ namespace LyricSpeaker.Motions.Sad
             SDFFontLoader.Load(fontDict, _data.AllText)
                 .Then((atlas) =>
                       {
+                          if (this == null) { atlas.Destroy(); return; }
                           _atlas = atlas;
                           NextMotion();
                       });
@@ -344,7 +345,7 @@ namespace LyricSpeaker.Motions.Sad
                 _motion = null;
             }
 
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
             base.OnDestroy();
         }
