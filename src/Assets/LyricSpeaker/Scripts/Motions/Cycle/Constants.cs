@@ -17,17 +17,35 @@ namespace LyricSpeaker.Motions.Cycle
             return gameObject;
         }
 
-        /// 単語を wordsPerParagraph 個ずつの Paragraph に分ける
+        /// 単語を wordsPerParagraph 個ずつの Paragraph に分ける（3 つまで，残りの単語は 3 つ目に入る: MotionD と同じ分け方）
         public static List<LyricTextExpantedParagraph> CreateParagrap(Transform parent, LyricTextMesh text, float width, float height
                 , float margin, int wordsPerParagraph, bool isLangJa)
         {
-            var ret = TextSplitter.CreateParagrap(parent, text, wordsPerParagraph, width, height, margin, isLangJa);
-            // 他のモーションの Paragraph と同じくマスクは使わない
-            foreach (var paragraph in ret)
+            var ret = new List<LyricTextExpantedParagraph>();
+            ret.Add(CreateParagraph(parent, width, height, isLangJa ? 0f : margin));
+            if (wordsPerParagraph >= 1)
             {
-                paragraph.IsMask = false;
+                int num = 0;
+                foreach (var word in text)
+                {
+                    ret[ret.Count - 1].AddWord(word);
+                    num++;
+                    if (num % wordsPerParagraph == 0 && num + 1 <= text.ChildCount && ret.Count < 3)
+                    {
+                        ret.Add(CreateParagraph(parent, width, height, isLangJa ? 0f : margin));
+                    }
+                }
             }
             return ret;
+        }
+
+        // 他のモーションの Paragraph と同じくマスクは使わない
+        private static LyricTextExpantedParagraph CreateParagraph(Transform parent, float width, float height, float margin)
+        {
+            var paragraph = CreateGameObject(parent, "paragraph").AddComponent<LyricTextExpantedParagraph>();
+            paragraph.Init(width, height, margin);
+            paragraph.IsMask = false;
+            return paragraph;
         }
 
         // 以下，各モーションが自分で何も出さない（または自分を消す）条件を，生成前に調べる
@@ -116,7 +134,7 @@ namespace LyricSpeaker.Motions.Cycle
             return Mathf.Abs(leftWidth * scale - rightWidth * scale) < 100 && charCount <= 13 && clampedDuration >= 1.5f;
         }
 
-        /// MotionE: 3 つの Paragraph に分かれて，最後の Paragraph が 1 秒より長い行
+        /// MotionE: 3 つの Paragraph に分かれて（3 語以上），最後の Paragraph が 1 秒より長い行
         public static bool CheckEnableMotionE(Transform parent, LyricTextMesh text, bool isLangJa)
         {
             // CreateParagrap と同じ分け方
@@ -132,7 +150,7 @@ namespace LyricSpeaker.Motions.Cycle
             {
                 paragraphs[paragraphs.Count - 1].AddWord(word);
                 num++;
-                if (num % wordsPerParagraph == 0 && num + 1 <= text.ChildCount)
+                if (num % wordsPerParagraph == 0 && num + 1 <= text.ChildCount && paragraphs.Count < 3)
                 {
                     paragraphs.Add(new ParagraphInfo());
                 }
