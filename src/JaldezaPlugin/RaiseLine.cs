@@ -261,7 +261,7 @@ namespace LyricSpeaker.Motions.RaiseLine
 
         void Update()
         {
-            if (_sequencer != null)
+            if (_sequencer != null && _atlas != null) // lines that start before the font is in wait for it
             {
                 _sequencer.Update();
             }

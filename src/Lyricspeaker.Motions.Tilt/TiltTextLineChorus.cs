@@ -22,7 +22,7 @@ namespace LyricSpeaker.Motions.Tilt
             _text.Color = Color.white;
             _text.transform.SetParent(this.transform);
             float innerWidth = Screen.width / (Screen.height / 2f);
-            int[][] paragraphInfo = Layout.PackIntoRect(_text, innerWidth, HorizontalAlign.Center);
+            int[][] paragraphInfo = Layout.PackIntoRect(_text, innerWidth, HorizontalAlign.Center) ?? new int[1][];
             lineLength = paragraphInfo.Length;
             Layout.Align(_text, HorizontalAlign.Center, VerticalAlign.Middle);
             _text.Color = new Color(0, 0, 0, 0);

@@ -252,6 +252,7 @@ namespace LyricSpeaker.Motions.Happy
             // 2段構成でつながらない歌詞
             else if (
                 _nowMotionType != HpyMotionType.A &&
+                _data.Type == LyricType.CharacterSync &&
                 !_IsBgBlack &&
                 ev.Element.Children.Length == 2 &&
                 HpyUtil.IsLyric(ev.Element.Children[0].Data) &&

@@ -47,6 +47,7 @@ namespace LyricSpeaker.Motions.Relax
             _sequencer.LineEnd += OnLineEnd;
 
             SDFFontLoader.Load (IsJapanese ? FontNames.A_OTF_MIDASHI_GO_MB31_PRO_MB31 : FontNames.MO_CLEARTONE_SG_DEMIBOLD, _data.AllText).Then (atlas => {
+                if (this == null) { atlas.Destroy (); return; } // the layer was removed before its font came
                 _atlas = atlas;
 
                 // Camera
@@ -91,10 +92,10 @@ namespace LyricSpeaker.Motions.Relax
             _sequencer.LineEnd -= OnLineEnd;
 
             _sequencer = null;
-            _motion.Dispose ();
+            if (_motion != null) _motion.Dispose ();
             _motion = null;
 
-            Destroy (_particles.gameObject);
+            if (_particles != null) Destroy (_particles.gameObject);
             _particles = null;
 
             if (Mesh != null) {
@@ -107,7 +108,7 @@ namespace LyricSpeaker.Motions.Relax
 
             CameraContainer = null;
 
-            _atlas.Destroy ();
+            if (_atlas != null) _atlas.Destroy ();
             _atlas = null;
 
             base.OnDestroy ();
