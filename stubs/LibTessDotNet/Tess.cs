@@ -70,9 +70,15 @@ namespace LibTessDotNet {
             var contours = _contours;
             _contours = new PathsD();
 
-            var filled = Clipper.BooleanOp(ClipType.Union, contours, null, ToFillRule(windingRule), Precision);
+            // Clipper's triangulation loops for ever (or throws) on some shapes once its integer grid nears 1e8 (a
+            // triangle 3000 wide at 5 places): large shapes get fewer decimal places, keeping the grid within 1e6.
+            int places = Precision;
+            double extent = 0;
+            foreach (var c in contours) foreach (var p in c) extent = Math.Max(extent, Math.Max(Math.Abs(p.x), Math.Abs(p.y)));
+            while (places > 0 && extent * Math.Pow(10, places) > 1e6) places--;
+            var filled = Clipper.BooleanOp(ClipType.Union, contours, null, ToFillRule(windingRule), places);
             PathsD triangles = null;
-            if (filled.Count > 0 && Clipper.Triangulate(filled, Precision, out triangles, true) != TriangulateResult.success) {
+            if (filled.Count > 0 && Clipper.Triangulate(filled, places, out triangles, true) != TriangulateResult.success) {
                 triangles = null;
             }
 

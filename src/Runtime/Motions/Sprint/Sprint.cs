@@ -449,7 +449,7 @@ namespace LyricSpeaker.Motions.Sprint {
             _sequencer.LineEnd -= OnLineEnd;
             _sequencer = null;
 
-            _atlas.Destroy();
+            _atlas?.Destroy();
             _atlas = null;
 
             _mirrorTexture.DiscardContents();

@@ -84,7 +84,7 @@ namespace LyricSpeaker.Motions.Spark
             var scale = Mathf.Min(DefaultScreenWidth * 0.4f / _leftText.Width, (DefaultScreenHeight * 0.7f) / _leftText.Height);
             _leftText.transform.localScale = Vector3.one * scale;
 
-            var wait = el.Next.Start - el.Start;
+            var wait = el.Next != null ? el.Next.Start - el.Start : el.Duration;
             var x = -_leftText.VisibleWidth * scale;
             _leftText.transform.localPosition = new Vector3(0, _leftText.Height * 0.5f * scale);
             LeanTween.moveLocalX(_leftText.gameObject, x, 0.15f)

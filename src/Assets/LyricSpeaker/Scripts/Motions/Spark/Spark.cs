@@ -314,7 +314,7 @@ namespace LyricSpeaker.Motions.Spark
             _sequencer = null;
 
             // フォントを破棄する
-            _atlas.Destroy();
+            _atlas?.Destroy();
             _atlas = null;
 
             base.OnDestroy();

@@ -211,7 +211,7 @@ namespace LyricSpeaker.Motions.Slit
             {
                 float v = Mathf.Sin(Mathf.Deg2Rad * (val * 180.0f));
                 v = val;
-                line.GetComponentsInChildren<MeshRenderer>()[0].material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, v));
+                line.GetComponentsInChildren<MeshRenderer>(true)[0].material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, v));
             }).setDelay(stopTime);
 
             Vector3 end2 = new Vector3(end.x, end.y, end.z);

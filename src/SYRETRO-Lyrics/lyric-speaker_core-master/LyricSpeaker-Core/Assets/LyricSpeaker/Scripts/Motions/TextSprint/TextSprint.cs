@@ -447,7 +447,7 @@ namespace LyricSpeaker.Motions.TextSprint
 
             _data = null;
 
-            _atlas.Destroy();
+            _atlas?.Destroy();
             _atlas = null;
 
             _mirrorTexture.DiscardContents();
