@@ -39,6 +39,7 @@ namespace LyricSpeaker.Motions.Tough
 
 		private void OnFontLoaded(SDFFontSubsetAtlas atlas)
 		{
+			if (_sequencer == null) { atlas.Destroy(); return; }
 			_atlas = atlas;
 
 			// イベント登録
@@ -166,7 +167,7 @@ namespace LyricSpeaker.Motions.Tough
 			_sequencer.LineEnd -= OnLineEnd;
 			_sequencer.WordStart -= OnWordStart;
 			_sequencer = null;
-			_atlas.Destroy();
+			if (_atlas != null) _atlas.Destroy();
 			_atlas = null;
 
 			base.OnDestroy();

@@ -167,6 +167,7 @@ namespace LyricSpeaker.Motions.Tough
 				{
 					LeanTween.delayedCall(1f, () =>
 					{
+						if (this == null) return;
 						var d = NewGameObject("Diamond");
 						var diamond = d.AddComponent<Diamond>();
 						diamond.StencilID = STENCIL_ID;

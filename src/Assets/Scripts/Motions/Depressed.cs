@@ -120,13 +120,13 @@ namespace LyricSpeaker.Motions.Depressed
             _sequencer.Beat -= OnBeat;
             _sequencer = null;
             
-            _motion.Dispose();
+            if (_motion != null) _motion.Dispose();
             _motion = null;
 
             _invertEffect = null;
             _particles = null;
             _interlude = null;
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
 
             base.OnDestroy();

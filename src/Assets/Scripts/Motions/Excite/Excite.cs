@@ -33,6 +33,7 @@ namespace LyricSpeaker.Motions.Excite
             SDFFontLoader.Load(FontNames.A_OTF_GOTHIC_MB101_PRO_B, _data.AllText)
                 .Then(atlas =>
                 {
+                    if (_sequencer == null) { atlas.Destroy(); return; }
                     _atlas = atlas;
                     OnLineStart(this, new LyricEventArgs { Element = _data.Lines.First() });
                 });
@@ -134,7 +135,7 @@ namespace LyricSpeaker.Motions.Excite
             _sequencer.LineStart -= OnLineStart;
             _sequencer.WordStart -= OnWordStart;
             _sequencer = null;
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
             _currentLine = null;
             base.OnDestroy();

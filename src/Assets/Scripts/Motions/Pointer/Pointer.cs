@@ -49,6 +49,7 @@ namespace LyricSpeaker.Motions.Pointer
             };
             SDFFontLoader.Load(fonts, data.AllText).Then(atlas =>
             {
+                if (_sequencer == null) { atlas.Destroy(); return; }
                 _sequencer.LineStart += OnLineStart;
                 _sequencer.LineEnd += OnLineEnd;
                 _textPool = new LyricTextPool(transform, atlas, data.Language == "ja");

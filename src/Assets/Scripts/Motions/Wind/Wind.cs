@@ -131,6 +131,7 @@ namespace LyricSpeaker.Motions.Wind
 			});
 			
 			SDFFontLoader.Load(options, _data.AllText).Then((SDFFontSubsetAtlas atlas) => {
+				if (this == null) { atlas.Destroy(); return; }
 				_atlas = atlas;
 				
 				// ゲームオブジェクトの名前を変更
