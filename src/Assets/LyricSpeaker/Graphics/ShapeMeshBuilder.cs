@@ -464,7 +464,6 @@ namespace LyricSpeaker.Graphics
                 var vec = new List<Vector3>();
                 var count = _polylines[i].NumPoints;
                 var p = _polylines[i].GetVertices();
-                _polylines[i].Clear();
                 Vector2? prevLeft = null;
                 Vector2? prevRight = null;
                 if (_polylines[i].isClosed() && 3 <= count)
@@ -489,6 +488,10 @@ namespace LyricSpeaker.Graphics
                     prevLeft = (0 <= cross && !isLess) ? diagonalToPerpStaightVecYX : perpStaightVecNextLeft;
                 }
 
+                if (!_polylines[i].isClosed() && count < 2)
+                {
+                    continue;
+                }
                 for (int j = 0; j < count; j++)
                 {
                     if (!_polylines[i].isClosed())
@@ -523,7 +526,7 @@ namespace LyricSpeaker.Graphics
                                     break;
                                 case LineCaps.Round:
                                     var baseAngle = GetAngle(adjacentPos, basePos);
-                                    var aSpanAngle = 360 / _circleResolution;
+                                    var aSpanAngle = 360.0f / _circleResolution;
                                     var prevVec = new Vector2();
                                     for (var capAngle = -90.0f; capAngle <= 90.0f; capAngle += aSpanAngle)
                                     {
@@ -658,7 +661,7 @@ namespace LyricSpeaker.Graphics
                             angle2 = (angle2 < 0 && angle2 + 360 < angle1) ? 360 + angle2 : angle2;//positive angle
 
                             int plus = angle1 <= angle2 ? 1 : -1;
-                            float spanAngle = (360 / _circleResolution) * plus;
+                            float spanAngle = (360.0f / _circleResolution) * plus;
                             Vector2 prevVec = nextVecLeft;
                             for (float joinAngle = angle1; plus == 1 ? joinAngle < angle2 : angle2 < joinAngle; joinAngle += spanAngle)
                             {
