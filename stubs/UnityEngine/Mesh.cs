@@ -95,6 +95,17 @@ namespace UnityEngine {
             SetAttribute(ref _colors, inColors == null ? null : inColors.ToArray(), "colors");
         }
 
+        // Fill the lists with copies of the data, as Unity does.
+        public void GetVertices(List<Vector3> vertices) {
+            vertices.Clear();
+            vertices.AddRange(_vertices);
+        }
+
+        public void GetColors(List<Color> colors) {
+            colors.Clear();
+            colors.AddRange(_colors);
+        }
+
         public void SetUVs(int channel, List<Vector2> uvs) {
             SetUVChannel(channel, uvs == null ? null : uvs.ToArray());
         }

@@ -132,6 +132,9 @@ namespace LyricSpeaker.Motions.Sprint
 			this._mesh.SetColors(_colors);
 			this._mesh.MarkDynamic();
 			this._mesh.Optimize();
+			this._mesh.GetVertices(this._vertices);
+			this._mesh.GetColors(this._colors);
+			this._originalVertices = new List<Vector3>(this._vertices);
 			this._mesh.RecalculateBounds();
 			this._mesh.RecalculateNormals();
 
