@@ -108,7 +108,7 @@ namespace LyricSpeaker.Motions.Sprint
 				var prospectiveWidth = (RandomBoxLayout._sizeGroup.Count - 1) * space;
 				foreach (var text in RandomBoxLayout._sizeGroup)
 				{
-					prospectiveWidth += text.GlyphBounds.size.x * a;
+					prospectiveWidth += text.MeshBounds.size.x * a;
 				}
 
 				if (RandomBoxLayout._currentPosition.x - RandomBoxLayout._offsetX + prospectiveWidth > RandomBoxLayout._maxWidth)
