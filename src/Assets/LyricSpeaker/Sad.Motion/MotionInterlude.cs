@@ -102,7 +102,7 @@ namespace LyricSpeaker.Motions.Sad
 
         public override void OnBeat(BeatInfo beat)
         {
-            useBeat = false;
+            useBeat = true;
 
             if (beat.Count % beat.CountsInBar == 1 && ElapsedFromLastChange > MIN_CHANGE_TIME)
             {
