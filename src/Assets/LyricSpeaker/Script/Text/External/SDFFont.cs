@@ -112,7 +112,7 @@ namespace LyricSpeaker.Text
       foreach (string dirPath in Config.General.FontDirectoryPaths) {
         foreach (var path in Directory.GetFiles(dirPath, ext , SearchOption.AllDirectories)) {
           if (File.Exists(path)) {
-            foundPath = Path.Combine(dirPath, path);
+            foundPath = path;
             return true;
           }
         }
