@@ -62,10 +62,14 @@ namespace LyricSpeaker.Text
       loader.OnLoaded += (atlas) => {
         promise.Resolve(atlas);
       };
+      loader.OnFailed += (ex) => {
+        promise.Reject(ex);
+      };
       return promise;
     }
 
     public event System.Action<SDFFontSubsetAtlas> OnLoaded;
+    public event System.Action<System.Exception> OnFailed;
 
     public void Init(CompositeFontOption[] options, string text)
     {
@@ -99,6 +103,9 @@ namespace LyricSpeaker.Text
         } else if (_error != null) {
           _atlas = null;
           GameObject.Destroy(gameObject);
+          if (OnFailed != null) {
+            OnFailed.Invoke(_error);
+          }
           throw _error;
         }
       }
