@@ -78,7 +78,7 @@ namespace LyricSpeaker.Motions.Cycle
         public void FadeIn(float duration, float delay = 0)
         {
             LeanTween
-                .value(gameObject, 0, 1, duration - delay)
+                .value(gameObject, 0, 1, duration)
                 .setOnUpdate(
                     (float v) =>
                     {
