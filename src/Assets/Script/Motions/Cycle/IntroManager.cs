@@ -65,8 +65,8 @@ namespace LyricSpeaker.Motions.Cycle
                     StartB(4f, delay);
                 }
             }
-            if (_num == 0) StartA(1.6f, delay);
-            if (_num == 1) StartB(4f, delay);
+            else if (_num == 0) StartA(1.6f, delay);
+            else if (_num == 1) StartB(4f, delay);
 
             float nextDuration = _num == 0 ? 4f : 9.5f;
             _isLoop = true;
