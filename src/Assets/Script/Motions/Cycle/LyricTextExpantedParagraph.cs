@@ -117,7 +117,7 @@ namespace LyricSpeaker.Motions.Cycle
         public void Move(Vector3 to, float duration, float delay, AnimationCurve moveCurve = null)
         {
             var start = transform.localPosition;
-            LeanTween.value(gameObject, 0f, 1f, duration).setOnUpdate((value) =>
+            LeanTween.value(gameObject, 0f, 1f, duration).setDelay(delay).setOnUpdate((value) =>
             {
                 var pos = moveCurve == null ? Vector3.Lerp(start, to, value) : Vector3.Lerp(start, to, moveCurve.Evaluate(value));
                 LocalPosition = pos;
