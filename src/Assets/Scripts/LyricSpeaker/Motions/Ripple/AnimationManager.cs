@@ -424,7 +424,7 @@ namespace LyricSpeaker.Motions.Ripple
             var waveObj = new GameObject();
             var sinWave = waveObj.AddComponent<SinWave>();
             sinWave.gameObject.layer = this.gameObject.layer;
-            sinWave.transform.SetParent(waveObj.transform);
+            sinWave.transform.SetParent(this.transform);
             sinWave.Init();
 
             return sinWave;
