@@ -54,7 +54,7 @@ namespace LyricSpeaker.Motions
             _sequencer.LineStart -= OnLineStart;
             _sequencer.WordStart -= OnWordStart;
             _sequencer = null;
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
             base.OnDestroy();
         }
