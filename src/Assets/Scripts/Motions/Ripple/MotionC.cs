@@ -14,6 +14,7 @@ namespace LyricSpeaker.Motions.Ripple
         private float _offScreenPosition = -10000f;
 
         LyricTextMesh _text;
+        RenderTexture _textTexture;
 
         SpringLine _springLine;
         AnimationCurveManager _animationCurveDrop;
@@ -70,7 +71,7 @@ namespace LyricSpeaker.Motions.Ripple
             });
 
 
-            RenderTexture text_texture = new RenderTexture(Screen.width, Screen.height, 0);
+            RenderTexture text_texture = _textTexture = new RenderTexture(Screen.width, Screen.height, 0);
             text_texture.name = "trailtexture";
 
             GameObject TrialRenderCamera = Constants.CreateGameObject(this.transform, "trail camera");
@@ -121,6 +122,15 @@ namespace LyricSpeaker.Motions.Ripple
                 });
 
                 delay += word.Duration;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (_textTexture != null)
+            {
+                _textTexture.Release();
+                Destroy(_textTexture);
             }
         }
 
