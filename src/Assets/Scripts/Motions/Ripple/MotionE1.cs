@@ -82,7 +82,7 @@ namespace LyricSpeaker.Motions.Ripple
                 var duration = w.Duration;
                 if (w.Index == _words.Count - 1)
                 {
-                    duration = Duration - totalDuration;
+                    duration = w.Duration;
                 }
                 LeanTween.delayedCall(w.gameObject, totalDuration, () => AddMotion(w, duration));
                 totalDuration += w.Duration;
