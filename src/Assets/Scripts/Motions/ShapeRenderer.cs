@@ -193,6 +193,10 @@ namespace LyricSpeaker.Motions {
 				Destroy (go.GetComponent<MeshFilter>().sharedMesh);
 				Destroy (go.GetComponent<MeshRenderer> ().sharedMaterial);
 			}
+			if (_renderTexture != null) {
+				_renderTexture.Release ();
+				Destroy (_renderTexture);
+			}
 		}
 
 		static int WeightedRandom(params int[] indexes) {
