@@ -164,7 +164,7 @@ namespace LyricSpeaker.Core
 				}
 				if (!structureObj["repetitive_segment"].IsNil) {
 					data.Segments = UnpackSegments(structureObj["repetitive_segment"]);
-					if (data.Type != LyricType.LineSync) {
+					if (data.Type != LyricType.Text) {
 						MarkChorusElements(data);
 					}
 				}

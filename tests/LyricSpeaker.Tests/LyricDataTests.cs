@@ -59,7 +59,7 @@ namespace LyricSpeaker.Tests {
         }
 
         [Fact]
-        public void LineSyncedLyricHasUntimedCharactersAndNoChorusMarks() {
+        public void LineSyncedLyricHasUntimedCharactersAndChorusMarks() {
             var data = TestLyrics.Parse(TestLyrics.Pack(2, new object[] {
                 TestLyrics.Line2("One two", 1000, 2000),
                 TestLyrics.Line2("three", 4000, 1000),
@@ -74,7 +74,11 @@ namespace LyricSpeaker.Tests {
             Assert.Equal(3.0f, line.Children[1].End, 3);
             Assert.Equal(0f, line.Children[1].Children[2].Start);
             Assert.Equal("o", line.Children[1].Children[2].Data);
-            Assert.False(line.IsChorus);
+            Assert.True(line.IsChorus);
+
+            // plain text has no times: a chorus from the start marks none of its lines
+            var text = TestLyrics.Parse(TestLyrics.Pack(1, new object[] { "first", "last" }, TestLyrics.Structure(null, 4, (true, 0, 1000))));
+            Assert.False(text.Lines[0].IsChorus);
         }
 
         [Fact]
