@@ -88,7 +88,7 @@ namespace LyricSpeaker.Motions.Ripple
                 LeanTween.delayedCall(word.gameObject, duration * 0.8f, () =>
                 {
                     _alphaMaskCircle.FadeOut(duration * 0.3f);
-                    if (word.Child.Count == 0)
+                    if (word.Child.Count == 1)
                     {
                         foreach (var c in word.Child[0])
                         {
@@ -114,7 +114,7 @@ namespace LyricSpeaker.Motions.Ripple
 
         public void FadeInoutMotion(ExtendWord word, float duration)
         {
-            if (word.Child.Count == 0)
+            if (word.Child.Count == 1)
             {
                 foreach (var obj in word.Child[0])
                 {
@@ -148,7 +148,7 @@ namespace LyricSpeaker.Motions.Ripple
 
         private void FadeInOnly(ExtendWord word, float duration)
         {
-            if (word.Child.Count == 0)
+            if (word.Child.Count == 1)
             {
                 foreach (var c in word.Child[0])
                 {
