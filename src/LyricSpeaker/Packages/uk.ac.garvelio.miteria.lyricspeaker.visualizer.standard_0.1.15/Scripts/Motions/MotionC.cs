@@ -195,7 +195,7 @@ namespace LyricSpeaker.Motions.Cycle
             var baseRectHeight = _right.VisibleHeight * _scale;
             int i = 0;
             float d = -(float)(baseRectHeight * 1 / _scale);
-            float moveSpan = (float)((baseRectHeight * 1 / _scale) / (_leftCharCount - 1));
+            float moveSpan = (float)((baseRectHeight * 1 / _scale) / Mathf.Max(1, _leftCharCount - 1));
             foreach (var paraOrWord in _movableLeftText)
             {
                 paraOrWord.transform.localPosition = _movableLeftTextInitPositions[i];
@@ -217,7 +217,7 @@ namespace LyricSpeaker.Motions.Cycle
 
             i = 0;
             d = 0;
-            moveSpan = (float)((baseRectHeight * 1 / _scale) / (_leftCharCount - 1));
+            moveSpan = (float)((baseRectHeight * 1 / _scale) / Mathf.Max(1, _leftCharCount - 1));
             foreach (var paraOrWord in _movableRightText)
             {
                 paraOrWord.transform.localPosition = _movableRightTextInitPositions[i];
