@@ -89,6 +89,7 @@ namespace LyricSpeaker.Motions.Tilt
                     foreach (Transform item in text.transform)
                     {
                         _paragraphs[0].AddTextMesh(text[cnt], line.Children[cnt].Duration);
+                        cnt++;
                     }
                 }
             }
@@ -101,6 +102,7 @@ namespace LyricSpeaker.Motions.Tilt
                 foreach (Transform item in text.transform)
                 {
                     _paragraphs[0].AddTextMesh(text[cnt], line.Children[cnt].Duration);
+                    cnt++;
                 }     
             }
             int paragraphsCnt = 0;
