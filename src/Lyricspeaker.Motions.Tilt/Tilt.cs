@@ -95,6 +95,7 @@ namespace LyricSpeaker.Motions.Tilt
             var lineType = _isDebugChorus || ev.Element.IsChorus ? typeof(TiltTextLineChorus) : typeof(TiltTextLine);
            
             var line = container.AddComponent(lineType) as BaseMotion;
+            line.enabled = false;
             line.Init(ev.Element, _atlas, _currentTiltType);
             _currentLine = line;
             if (_currentTiltType == TiltType.RIGHTUP && line.lineLength >= 2)
