@@ -23,7 +23,8 @@ namespace LyricSpeaker.Motions.Depressed{
 
 			_groupInfo = Text.Layout.BreakToLines(text,2,float.NaN);
 			
-			Align(text,_groupInfo);
+			if(_groupInfo != null)
+				Align(text,_groupInfo);
 
 			trans.localScale *= GetAspect(text)*0.6f;
 
