@@ -97,7 +97,7 @@ namespace LyricSpeaker.Motions.Sad
                 {
                     foreach (LyricTextMeshElement letter in element)
                     {
-                        float delay = letter.Element.Start - element.Element.Start;
+                        float delay = elapsed + letter.Element.Start - element.Element.Start;
                         letter.transform.localPosition += new Vector3(0, 0, -500.0f);
                         LeanTween.moveLocalZ(letter.gameObject, 100.0f, duration)
                             .setEase(Param.EaseBasic)
