@@ -117,7 +117,7 @@ namespace LyricSpeaker.Text
             get { return _text; }
             set
             {
-                if (!_text.Equals(value))
+                if (!string.Equals(_text, value))
                 {
                     _text = value;
                     _needsUpdateMesh = true;
