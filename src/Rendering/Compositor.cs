@@ -97,6 +97,10 @@ namespace LyricSpeaker.Rendering {
         }
 
         void Composite() {
+            var previous = UnityEngine.RenderTexture.active;
+            UnityEngine.RenderTexture.active = _renderTexture;
+            GL.Clear(true, true, Color.clear);
+            UnityEngine.RenderTexture.active = previous;
             foreach (var layer in _layers) {
                 if (layer == null || !layer.isActiveAndEnabled || layer.RenderTexture == null) {
                     continue;

@@ -18,4 +18,24 @@ namespace UnityEngine {
             dest.TexelData = source.TexelData == null ? null : (byte[])source.TexelData.Clone();
         }
     }
+
+    // Stand-in for UnityEngine's GL: Clear sets the active render texture's texels to the colour (8 bits a channel).
+    public static class GL {
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) {
+            var target = RenderTexture.active;
+            if (!clearColor || target == null) {
+                return;
+            }
+            if (backgroundColor == Color.clear) {
+                target.TexelData = null;
+                return;
+            }
+            var texel = new[] { backgroundColor.r, backgroundColor.g, backgroundColor.b, backgroundColor.a };
+            var data = new byte[target.ByteSize];
+            for (int i = 0; i < data.Length; i++) {
+                data[i] = (byte)Mathf.RoundToInt(Mathf.Clamp01(texel[i % 4]) * 255f);
+            }
+            target.TexelData = data;
+        }
+    }
 }
