@@ -68,6 +68,26 @@ namespace LyricSpeaker.Tests {
             Assert.Equal(SPARK_MOTIONS.Skip(1).OrderBy(n => n), moved.Intersect(SPARK_MOTIONS).OrderBy(n => n));
         }
 
+        // Lines shorter than BlackBlockCircleMask's setup delay, each followed by a gap: the cleanup at the line's end
+        // comes before the setup, and the sub-motion still goes away.
+        [Fact]
+        public void SparkRemovesASubMotionCleanedUpBeforeItsSetup() {
+            var lines = Enumerable.Range(0, 12).Select(i => (object)TestLyrics.Line3(MANY_LINES[i % MANY_LINES.Length], 1000 + i * 3000, 10));
+            bool seen = false;
+            for (int seed = 1; seed <= 8 && !seen; seed++) {
+                using (var run = new MotionRun("spark", seed, TestLyrics.Pack(3, lines))) {
+                    while (run.SongTime < 38f) {
+                        run.PlayUntil(run.SongTime + 0.1f);
+                        seen |= run.Layer.transform.Find("BlackBlockCircleMask") != null;
+                    }
+                    run.Program.Step(1f);
+                    Assert.Empty(run.Errors);
+                    Assert.Null(run.Layer.transform.Find("BlackBlockCircleMask"));
+                }
+            }
+            Assert.True(seen);
+        }
+
         // Each line's characters fly in from far behind, then out; two slit lines fly across the mirror planes.
         static void RunSlit(string motion) {
             foreach (var lang in new[] { "en", "ja" }) {

@@ -118,7 +118,7 @@ namespace LyricSpeaker.Motions.Spark {
 			var wait = nextMotionInfo == null ? 0 : nextMotionInfo.Pre;
 			wait = Mathf.Max(0, 0.14999998f - wait);
 			LeanTween.delayedCall(gameObject, wait, () => {
-				foreach (var obj in _circles) {
+				foreach (var obj in _circles ?? new List<GameObject>()) {
 					LeanTween.scale(obj, Vector3.one * 1.3f, 0.3f).setEase(LeanTweenType.easeOutSine).setDelay(UnityEngine.Random.value * 0.25f);
 				}
 				LeanTween.delayedCall(gameObject, 0.3f + 0.25f, () => {
