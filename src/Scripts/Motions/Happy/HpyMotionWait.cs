@@ -114,6 +114,7 @@ namespace LyricSpeaker.Motions.Happy
         {
             _isShow = true;
             _frontContainer.SetActive(true);
+            LeanTween.cancel(_shape.gameObject);
             _SetAnimation();
         }
 
