@@ -212,6 +212,14 @@ namespace LyricSpeaker.Motions.Happy
             
             data.Tracking = tracking;
             data.Text = text;
+            data.name = text;
+
+            if(parent != null)
+            {
+                data.gameObject.layer = parent.layer;
+                data.transform.SetParent(parent.transform);
+            }
+
             data.Size = 100 * ratio;
             data.BuildMesh();
 
