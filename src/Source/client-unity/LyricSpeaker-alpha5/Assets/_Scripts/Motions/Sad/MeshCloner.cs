@@ -32,6 +32,9 @@ namespace LyricSpeaker.Motions.Sad {
 					height = text.VisibleHeight;
 					
 					list.Add (text);
+					if (text.VisibleWidth <= 0f) {
+						return list.ToArray ();
+					}
 				}
 				y += height;
 			}
