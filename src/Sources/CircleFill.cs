@@ -36,6 +36,18 @@ namespace LyricSpeaker.Motions.Ripple
             UpdateStyle();
         }
 
+        private void OnDestroy()
+        {
+            if (Mesh != null)
+            {
+                Destroy(Mesh);
+            }
+            if (Material != null)
+            {
+                Destroy(Material);
+            }
+        }
+
         public override void UpdateStyle()
         {
             Material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, Alpha));
