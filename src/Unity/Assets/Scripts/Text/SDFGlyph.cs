@@ -16,7 +16,7 @@ namespace LyricSpeaker.Text
         public uint BitmapIndex { get; private set; }
         public byte[] RawBitmap { get; private set; }
         public Dictionary<uint, short> Kernings { get; private set; }
-        public bool IsVisible => BitmapRect.width < 1;
+        public bool IsVisible => BitmapRect.width >= 1;
 
         public void ParseBinary(BinaryReader reader)
         {
