@@ -155,7 +155,7 @@ namespace LyricSpeaker.Motions.Wind
                 var nextStart = _el.Next.Start - _el.Start;
                 nextDelay = Mathf.Max(0f, nextStart - 1f);
             }
-            LeanTween.delayedCall(nextDelay, () =>
+            LeanTween.delayedCall(this.gameObject, nextDelay, () =>
             {
                 _Hide();
             });
