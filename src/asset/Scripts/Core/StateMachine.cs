@@ -150,6 +150,8 @@ namespace LyricSpeaker.Core
                 .Ignore(Trigger.StartSetup)
                 .Ignore(Trigger.Disconnected)
 
+                .Ignore(Trigger.LoadNextTrack)
+                .Ignore(Trigger.Pause)
                 .Ignore(Trigger.Stop)
                 ;
 
@@ -160,6 +162,8 @@ namespace LyricSpeaker.Core
 
                 .Ignore(Trigger.StartUpgrading)
                 .Ignore(Trigger.Connected)
+                .Ignore(Trigger.Disconnected)
+                .Ignore(Trigger.StartSetup)
 
                 .Ignore(Trigger.LoadNextTrack)
                 .Ignore(Trigger.MotionStarted)
@@ -177,6 +181,7 @@ namespace LyricSpeaker.Core
                 .Permit(Trigger.Shutdown, State.ShuttingDown)
                 .Ignore(Trigger.Disconnected)
                 .Ignore(Trigger.LoadNextTrack)
+                .Ignore(Trigger.Pause)
                 .Ignore(Trigger.Stop)
                 ;
                 
