@@ -204,6 +204,10 @@ namespace UnityEngine {
         public void Optimize() {
         }
 
+        // Unity reorders the indices for the GPU's cache, the vertices stay; here the indices stay too.
+        public void OptimizeIndexBuffers() {
+        }
+
         // The copy MeshFilter.mesh makes (Unity names it "<name> Instance").
         internal Mesh Copy() {
             var copy = new Mesh();

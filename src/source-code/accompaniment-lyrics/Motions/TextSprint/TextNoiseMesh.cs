@@ -169,7 +169,7 @@ namespace LyricSpeaker.Motions.TextSprint
             _mesh.SetIndices(Indices, MeshTopology.Triangles, 0);
             _mesh.SetColors(_colors);
             _mesh.MarkDynamic();
-            _mesh.Optimize();
+            _mesh.OptimizeIndexBuffers();
             _mesh.RecalculateBounds();
             _mesh.RecalculateNormals();
             
@@ -312,6 +312,8 @@ namespace LyricSpeaker.Motions.TextSprint
             _material = null;
             Destroy(_mesh);
             _mesh = null;
+            Destroy(_modifyTexture);
+            _modifyTexture = null;
         }
     }
 }
