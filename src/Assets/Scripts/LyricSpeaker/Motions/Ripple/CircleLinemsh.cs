@@ -35,6 +35,14 @@ namespace LyricSpeaker.Motions.Ripple
             }
         }
 
+        private void OnDestroy()
+        {
+            if (Material != null)
+            {
+                Destroy(Material);
+            }
+        }
+
         public override void UpdateStyle()
         {
             Material.SetColor("_Color", new Color(1, 1, 1, Alpha));
