@@ -197,6 +197,10 @@ namespace LyricSpeaker.Motions.Wind
 				_texts.Clear ();
 				_texts = null;
 			}
+			if (_bufferT != null) {
+				Destroy (_bufferT);
+			}
+			_bufferT = null;
 		}
 	}
 }
