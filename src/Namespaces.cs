@@ -13,3 +13,4 @@ namespace LyricSpeaker.Scripts.Service { }
 namespace LyricSpeaker.Motions.Common { }
 namespace LyricSpeaker.Net { }
 namespace MathExt { }
+namespace Spark { }

@@ -1,2 +1,0 @@
-// Namespaces that the slit files import but that hold nothing the build uses.
-namespace Spark { }
