@@ -72,7 +72,7 @@ namespace LyricSpeaker.Graphics
             var result = Matrix4x4.identity;
             var angle = Mathf.Atan2(end.y - start.y, end.x - start.x);
             var length = Vector3.Distance(start, end);
-            result.SetTRS(start, Quaternion.Euler(0f, 0f, angle * 57.29578f), Vector3.one * length);
+            result.SetTRS(start, Quaternion.Euler(0f, 0f, angle * Mathf.Rad2Deg), Vector3.one * length);
 
             return result.inverse;
         }

@@ -57,7 +57,7 @@ namespace LyricSpeaker.Motions.Ripple
 
             for (int i = 0; i < positions.Length; i++)
             {
-                var rad = 0.017453292f * ((float)i * 360f / (float)Segments);
+                var rad = Mathf.Deg2Rad * (i * 360f / Segments);
                 var v = new Vector3(Mathf.Sin(rad) * Radius * Scale, Mathf.Cos(rad) * Radius * Scale, 0f) +
                         transform.localPosition;
                 positions[i] = v;
