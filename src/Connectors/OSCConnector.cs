@@ -175,7 +175,7 @@ namespace LyricSpeaker.Connectors
                             upgradeInfo.state = UpgradeState.UpdateProgress;
                             var currentValue = (int)((List<object>)packet.Data)[1];
                             var maxValue = (int)((List<object>)packet.Data)[2];
-                            upgradeInfo.progress = 90 + UnityEngine.Mathf.RoundToInt(((float)currentValue / (float)maxValue) * 10f);
+                            upgradeInfo.progress = 90 + UnityEngine.Mathf.RoundToInt(((float)currentValue / maxValue) * 10f);
                             break;
                         case "error":
                             upgradeInfo.state = UpgradeState.Error;

@@ -611,7 +611,7 @@ namespace LyricSpeaker.Core
             };
             updater.OnProgress += (current, total) =>
             {
-                int percent = Mathf.RoundToInt((float)(current * 100 / total));
+                int percent = Mathf.RoundToInt(current * 100 / total);
                 if (prev != percent)
                 {
                     NotificationManager.Replace(String.Format("Now updating...({0}%)\nDo not power off.", percent));

@@ -347,10 +347,10 @@ namespace LyricSpeaker.MotionScript {
                 {
                     CharType = charType,
                     FontName = fontPath,
-                    BaseScale = (float)args[0],
-                    BaseLine = (float)args[1],
-                    VerticalScale = (float)args[2],
-                    HorizontalScale = (float)args[3],
+                    BaseScale = args[0],
+                    BaseLine = args[1],
+                    VerticalScale = args[2],
+                    HorizontalScale = args[3],
                 };
             }
         }

@@ -81,7 +81,7 @@ namespace LyricSpeaker.Text
           for (int i = 0; i < targetChars.Length; i++) {
             var charAddress = _charBinaryMap[(uint)targetChars[i]];
             if (charAddress != 0) {
-              targetCharMap.Add((uint)targetChars[i], charAddress);
+              targetCharMap.Add(targetChars[i], charAddress);
             }
           }
 
@@ -156,7 +156,7 @@ namespace LyricSpeaker.Text
     public SDFGlyph GetGlyph(char c)
     {
       uint glyphIndex;
-      if (!CharMap.TryGetValue((uint)c, out glyphIndex)) {
+      if (!CharMap.TryGetValue(c, out glyphIndex)) {
         return null;
       }
       if (!Glyphs.ContainsKey(glyphIndex)) {

@@ -138,7 +138,7 @@ namespace LyricSpeaker.Motions.Cycle
         public static bool CheckEnableMotionE(Transform parent, LyricTextMesh text, bool isLangJa)
         {
             // CreateParagrap と同じ分け方
-            int wordsPerParagraph = Mathf.FloorToInt((float)text.ChildCount / 3f);
+            int wordsPerParagraph = Mathf.FloorToInt(text.ChildCount / 3f);
             if (wordsPerParagraph < 1)
             {
                 return false;

@@ -41,7 +41,7 @@ namespace LyricSpeaker.Motions.Cycle
             _startPosition = startPosition;
             var color = new Color(0, 0, 0, 1);
             var x = -_areaSize / 2;
-            var margin = _areaSize / (float)(_rainNum - 1);
+            var margin = _areaSize / (_rainNum - 1);
             for (var i = 0; i < _rainNum; i++)
             {
                 var center = MotionCycleGraphics.CreateRectPrimitive(transform, this.FadeInAnimationCurve);

@@ -38,7 +38,7 @@ namespace LyricSpeaker.Motions.Cycle
             Duration = line.Next != null ? line.Next.Start - line.Start : line.Duration;
             ClampedDuration = Mathf.Min(Duration, 10f);
 
-            int paragraphMaxPos = Mathf.FloorToInt((float)_text.ChildCount / 3f);
+            int paragraphMaxPos = Mathf.FloorToInt(_text.ChildCount / 3f);
             _paragraphs = Constants.CreateParagrap(transform, _text, 900f, 560f - 450f, 60f, paragraphMaxPos, IsLangJa);
             if (_paragraphs.Count == 3)
             {

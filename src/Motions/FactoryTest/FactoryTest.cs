@@ -68,13 +68,13 @@ namespace LyricSpeaker.Motions.FactoryTest
             builder.LineCap = ShapeMeshBuilder.LineCaps.Butt;
 
             for(int x = -828; x < 840; x += 36) {
-                builder.MoveTo((float)x + 0.5f, 505f);
-                builder.LineTo((float)x + 0.5f, -504f);
+                builder.MoveTo(x + 0.5f, 505f);
+                builder.LineTo(x + 0.5f, -504f);
             }
 
             for(int y = -504; y < 525; y += 36) {
-                builder.MoveTo(-828, (float)y + 0.5f);
-                builder.LineTo(828, (float)y + 0.5f);
+                builder.MoveTo(-828, y + 0.5f);
+                builder.LineTo(828, y + 0.5f);
             }
 
             builder.Update();

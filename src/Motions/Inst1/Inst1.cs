@@ -108,7 +108,7 @@ namespace LyricSpeaker.Motions.Inst1 {
             MicrophoneInput.BandType = BandType.ThirtyOneBand;
             MicrophoneInput.Sensibility = 2.76f;
 
-            var mat = (Material)GetComponent<MeshRenderer>().sharedMaterial;
+            var mat = GetComponent<MeshRenderer>().sharedMaterial;
             var pID = Shader.PropertyToID("_White");
             LeanTween.value(gameObject, 1f, 0f, 2f).setEase(LeanTweenType.easeInOutSine)
                 .setOnUpdate((float v) => { mat.SetFloat(pID, v); });

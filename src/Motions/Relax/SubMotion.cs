@@ -103,7 +103,7 @@ namespace LyricSpeaker.Motions.Relax
         {
             // get last character
             if (mesh == null) return Vector3.zero;
-            var last = mesh.ChildCount > 0 ? mesh.Last() : (mesh as LyricTextMeshElement);
+            var last = mesh.ChildCount > 0 ? mesh.Last() : mesh;
             var trans = last.transform;
             Vector3 scaledSize = Vector3.Scale(trans.lossyScale, new Vector3(last.VisibleWidth, -last.VisibleHeight, 1f));
             Vector3 offset = trans.rotation * scaledSize;

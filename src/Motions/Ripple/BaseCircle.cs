@@ -124,7 +124,7 @@ namespace LyricSpeaker.Motions.Ripple
             }
             
             //縦方向
-            float randHeight = randWidth * ((float)LyricSpeaker.Graphics.Screen.height * 0.5f / (float)LyricSpeaker.Graphics.Screen.width);
+            float randHeight = randWidth * (LyricSpeaker.Graphics.Screen.height * 0.5f / LyricSpeaker.Graphics.Screen.width);
 
             float angle = 0f;
             Radius = UnityEngine.Random.Range(200f, 300f);

@@ -112,12 +112,12 @@ namespace LyricSpeaker.Motions.Ripple
 
             foreach (var circle in SpreadCircleses)
             {
-                (circle as BaseCircle).FadeOut(duration, delay);
+                circle.FadeOut(duration, delay);
             }
 
             foreach (var circle in VibrationCircles)
             {
-                (circle as BaseCircle).FadeOut(duration, delay);
+                circle.FadeOut(duration, delay);
             }
 
             SpreadCircleses.Clear();

@@ -32,7 +32,7 @@ namespace LyricSpeaker.Motions.Sad {
 			_stencilID = Parameter.StencilID;
 
 			var fov = transform.parent.GetComponent<Camera>().fieldOfView;
-			this._cameraZ = (float)Screen.height / Mathf.Tan(fov * Mathf.PI / 360.0f) / 2;
+			this._cameraZ = Screen.height / Mathf.Tan(fov * Mathf.PI / 360.0f) / 2;
 			this.transform.localPosition = new Vector3(0, 0, this._cameraZ);
 		}
 

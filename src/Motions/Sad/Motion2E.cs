@@ -147,7 +147,7 @@ namespace LyricSpeaker.Motions.Sad
                 {
                     foreach (LyricTextMeshElement e in c)
                     {
-                        LeanTween.moveLocalY((e as Component).gameObject, yMove, duration)
+                        LeanTween.moveLocalY(e.gameObject, yMove, duration)
                             .setEase(Param.EaseBasic);
                     }
                 }
@@ -155,7 +155,7 @@ namespace LyricSpeaker.Motions.Sad
                 {
                     foreach (LyricTextMeshElement e in t)
                     {
-                        LeanTween.moveLocalY((e as Component).gameObject, yMove, duration)
+                        LeanTween.moveLocalY(e.gameObject, yMove, duration)
                             .setEase(Param.EaseBasic);
                     }
                 }

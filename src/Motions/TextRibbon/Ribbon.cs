@@ -98,7 +98,7 @@ namespace LyricSpeaker.Motions.TextRibbon
                     for (var i = 1; i < count; ++i)
                     {
                         var offset = new Vector3(UnityEngine.Random.Range(-50, 50), UnityEngine.Random.Range(-50, 50), UnityEngine.Random.Range(-50, 50));
-                        temp.Add(Vector3.Lerp(left, right, (float)i / (float)count) + offset);
+                        temp.Add(Vector3.Lerp(left, right, (float)i / count) + offset);
                     }
 
                     temp.Add(right);

@@ -49,7 +49,7 @@ namespace LyricSpeaker.Motions.Tilt
                 _alpha = a;
             });
                 _mesh.colors = _colors;
-                transform.localPosition = new Vector3(Random.Range((int)-Screen.width / 2, (int)Screen.width / 2), Random.Range((int)-Screen.height / 2, (int)Screen.height / 2) * 0.6f, 40);
+                transform.localPosition = new Vector3(Random.Range(-Screen.width / 2, Screen.width / 2), Random.Range(-Screen.height / 2, Screen.height / 2) * 0.6f, 40);
                 transform.localScale    = new Vector3(Random.Range(0.05f, 0.5f), 1, Random.Range(10f, 30f));
             });
         }
@@ -115,7 +115,7 @@ namespace LyricSpeaker.Motions.Tilt
                 _alpha = 0.00001f;
                 LeanTween.delayedCall(gameObject, Random.Range(0.0f, 3.0f), () =>
                 {
-                    this.transform.localPosition = new Vector3(Random.Range((int)-Screen.width / 2, (int)Screen.width / 2), Random.Range((int)-Screen.height / 2, (int)Screen.height / 2) * 0.6f, 60.5f);
+                    this.transform.localPosition = new Vector3(Random.Range(-Screen.width / 2, Screen.width / 2), Random.Range(-Screen.height / 2, Screen.height / 2) * 0.6f, 60.5f);
                     this.transform.localScale    = new Vector3(Random.Range(0.05f, 0.5f), 1, Random.Range(10f, 30f));
                     _alpha                       = Random.Range(0.3f, 1f);
                     LeanTween.value(gameObject, _alpha, 0, _alpha / 2).setOnUpdate((float a) =>

@@ -277,7 +277,7 @@ namespace LyricSpeaker.Motions.Tough
 		public int StencilID
 		{
 			get { return (int)_material.GetFloat("_Stencil"); }
-			set { _material.SetFloat("_Stencil", (float)value); }
+			set { _material.SetFloat("_Stencil", value); }
 		}
 
 		void Awake()

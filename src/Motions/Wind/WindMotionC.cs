@@ -75,7 +75,7 @@ namespace LyricSpeaker.Motions.Wind
                 GameObject gameObject = new GameObject();
                 gameObject.transform.SetParent(_con.transform);
                 gameObject.gameObject.layer = _con.layer;
-                gameObject.transform.localPosition = new Vector3(0f, _lineheight * (float)i * -1, 0f);
+                gameObject.transform.localPosition = new Vector3(0f, _lineheight * i * -1, 0f);
                 _meshCon.Add(gameObject);
 
                 List<SDFTextMesh> xxx = new List<SDFTextMesh>();
@@ -131,7 +131,7 @@ namespace LyricSpeaker.Motions.Wind
                 }
                 _meshCon[j].transform.localPosition = new Vector3(localPosition.x * -0.5f, _meshCon[j].transform.localPosition.y, 0);
             }
-            _con.transform.localPosition = new Vector3(0f, ((float)(_mesh.Count - 1) * (_lineheight - 50) * 0.5f), 0f);
+            _con.transform.localPosition = new Vector3(0f, ((_mesh.Count - 1) * (_lineheight - 50) * 0.5f), 0f);
         }
 
         private void _Show()

@@ -127,7 +127,7 @@ namespace LyricSpeaker.Motions.Wind
                     }
                 }
             }
-            _con.transform.localPosition = new Vector3(0f, ((float)(_mesh.Count - 1) * (_lineheight - 50) * (1f / scale) * 0.5f), 0f);
+            _con.transform.localPosition = new Vector3(0f, ((_mesh.Count - 1) * (_lineheight - 50) * (1f / scale) * 0.5f), 0f);
 
             Destroy(line.gameObject);
         }
@@ -162,7 +162,7 @@ namespace LyricSpeaker.Motions.Wind
             for (int i = 0; i < rootPar; i++){
                 for(int j = 0; j < _pre[i].Count; j++){
                     var delObj = _pre[i][j];
-                    LeanTween.delayedCall((float)j * parTime, () =>
+                    LeanTween.delayedCall(j * parTime, () =>
                     {
                         _Show2(delObj);
                     });
