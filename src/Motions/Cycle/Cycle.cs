@@ -131,13 +131,12 @@ namespace LyricSpeaker.Motions.Cycle
 				}
 			}
 
-			var testForVariable = container.AddComponent(type);
-			BaseMotion pair = testForVariable as BaseMotion;
-			pair.Init(ev.Element, this._atlas, this._data.Language == "ja");
+			BaseMotion motion = container.AddComponent(type) as BaseMotion;
+			motion.Init(ev.Element, this._atlas, this._data.Language == "ja");
 
-			if (pair.Duration - pair.ClampedDuration > 6f)
+			if (motion.Duration - motion.ClampedDuration > 6f)
 			{
-				LeanTween.delayedCall(this.gameObject, pair.ClampedDuration + 1f, () =>
+				LeanTween.delayedCall(this.gameObject, motion.ClampedDuration + 1f, () =>
 				{
 					this._isFirstLine = true;
 					this._introManager.StartAnimation(0, -1);
@@ -145,7 +144,7 @@ namespace LyricSpeaker.Motions.Cycle
 			}
 
 			this._isFirstLine = false;
-			this._currentLine = pair;
+			this._currentLine = motion;
 		}
 
 		private void OnWordStart(object sender, LyricEventArgs ev)
