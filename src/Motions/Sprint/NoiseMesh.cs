@@ -124,8 +124,6 @@ namespace LyricSpeaker.Motions.Sprint
 				indices[i] = i;
 			}
 
-			this._originalVertices = new List<Vector3>(this._vertices);
-
 			this._mesh = new Mesh();
 			this._mesh.SetVertices(this._vertices);
 			this._mesh.SetIndices(indices, MeshTopology.Triangles, 0);
