@@ -136,7 +136,7 @@ namespace LyricSpeaker.Motions.Ripple
                     break;
 
                 case RandomStartPosArea.RightBottom:
-                    angle = UnityEngine.Random.Range(0.5f * Mathf.PI, Mathf.PI);
+                    angle = UnityEngine.Random.Range(1.5f * Mathf.PI, 2 * Mathf.PI);
                     break;
 
                 case RandomStartPosArea.LeftBottom:
@@ -144,7 +144,7 @@ namespace LyricSpeaker.Motions.Ripple
                     break;
 
                 case RandomStartPosArea.LeftTop:
-                    angle = UnityEngine.Random.Range(1.5f * Mathf.PI, 2 * Mathf.PI);
+                    angle = UnityEngine.Random.Range(0.5f * Mathf.PI, Mathf.PI);
                     break;
             }
 

@@ -38,6 +38,12 @@ namespace LyricSpeaker.Tests {
                             run.Program.Send("/rb/heartbeat");
                         }
                         if (intervals.SpreadCircleses.Count > 0) intros.Add("IntroA1");
+                        foreach (var circle in intervals.SpreadCircleses) { // each starts in the quarter of the screen that its area names
+                            var p = circle.transform.localPosition;
+                            bool right = circle.Area == RandomStartPosArea.RightTop || circle.Area == RandomStartPosArea.RightBottom;
+                            bool top = circle.Area == RandomStartPosArea.RightTop || circle.Area == RandomStartPosArea.LeftTop;
+                            Assert.True((right ? p.x >= 0 : p.x <= 0) && (top ? p.y >= 0 : p.y <= 0), circle.Area + " at " + p);
+                        }
                         if (intervals.VibrationCircles.Count > 0) intros.Add("IntroC");
                         if (RunningProgram.Live<SinWave>().Any()) intros.Add("IntroB");
                         if (run.Layer.GetComponentInChildren<IntroA2>() != null) intros.Add("IntroA2");
