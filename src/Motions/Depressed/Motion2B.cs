@@ -117,21 +117,25 @@ namespace LyricSpeaker.Motions.Depressed{
 
 			var speedA = (delay + 0.2f)*0.7f;
 			Action <float> underLineUpdateA = value=>{
+				shapeA.Clear();
 				shapeA.MoveTo(lineWidth*(1-value),0);
 				shapeA.LineTo(lineWidth,0);
 				shapeA.Update();
 
 
+				shapeB.Clear();
 				shapeB.MoveTo(0,0);
 				shapeB.LineTo(lineWidth*value,0);
 				shapeB.Update();
 			};
 			Action <float> underLineUpdateB = value=>{
+				shapeA.Clear();
 				shapeA.MoveTo(lineWidth*value,0);
 				shapeA.LineTo(lineWidth,0);
 				shapeA.Update();
 
 
+				shapeB.Clear();
 				shapeB.MoveTo(0,0);
 				shapeB.LineTo(lineWidth*(1-value),0);
 				shapeB.Update();

@@ -64,10 +64,23 @@ namespace LyricSpeaker.Tests {
         [Fact]
         public void DepressedRunsEverySubMotionOverTheSong() {
             var field = typeof(Motions.Depressed.Depressed).GetField("_motion", BindingFlags.NonPublic | BindingFlags.Instance);
-            var ran = PlayUntilAllRan("depressed", 10, run => new[] { field.GetValue(run.Layer) }.Where(m => m != null).Select(m => m.GetType().Name));
+            // Motion2B's underlines grow and shrink as one segment each: their meshes keep their size.
+            var underLines = new Dictionary<MeshFilter, int>();
+            bool resampled = false;
+            var ran = PlayUntilAllRan("depressed", 10, run => {
+                foreach (var underLine in RunningProgram.Live<MeshFilter>().Where(f => f.name == "UnderLine")) {
+                    if (underLines.TryGetValue(underLine, out var vertices)) {
+                        Assert.Equal(vertices, underLine.sharedMesh.vertexCount);
+                        resampled = true;
+                    }
+                    underLines[underLine] = underLine.sharedMesh.vertexCount;
+                }
+                return new[] { field.GetValue(run.Layer) }.Where(m => m != null).Select(m => m.GetType().Name);
+            });
 
             Assert.Equal(new[] { "Motion1A", "Motion1B", "Motion1C", "Motion2A", "Motion2B", "Motion2C", "Motion3A", "Motion3B", "MotionChorus", "MotionInterlude" },
                 ran.OrderBy(n => n));
+            Assert.True(resampled);
         }
 
         [Fact]
